@@ -268,7 +268,7 @@ namespace Microsoft.Hawkeye_VS_Addin
 
 		public void SearchWithCommand(ExecuteToolCommand toolCommand, string text)
 		{
-			if (toolCommand == ExecuteToolCommand.COMMAND_IF_CLEAR_SEARCH)
+			if (toolCommand == ExecuteToolCommand.COMMAND_FIND_IN_CURRENT_TAB)
             {
 				TabViewer.SearchInCurrentTab(text);
 			}

@@ -8,6 +8,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Windows;
+using Process = System.Diagnostics.Process;
 
 namespace Microsoft.Hawkeye_VS_Addin
 {

@@ -5,6 +5,7 @@ namespace Microsoft.Hawkeye_VS_Addin.Dialogs
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Input;
+    using Microsoft.Hawkeye_VS_Addin.QuickFilter;
     using Microsoft.VisualStudio.Shell;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;

@@ -150,7 +150,7 @@ namespace Microsoft.Hawkeye_VS_Addin
 
         public void ExecuteCommand(ExecuteToolCommand toolCommand, string selectedText) 
         {
-            if (toolCommand == ExecuteToolCommand.COMMAND_SHOW_SEARCH || toolCommand == ExecuteToolCommand.COMMAND_FIND_IN_NEW_TAB) 
+            if (toolCommand == ExecuteToolCommand.COMMAND_FIND_IN_CURRENT_TAB || toolCommand == ExecuteToolCommand.COMMAND_FIND_IN_NEW_TAB) 
             {
                 FocusOnToolwindowPane();
             }
