@@ -169,7 +169,7 @@ namespace Microsoft.Hawkeye_VS_Addin.Tabs
         // to get the selected tab in our tab controller
         public Tab GetSelectedTab()
         {
-            if (SelectedTabIndex > 0)
+            if (SelectedTabIndex >= 0)
                 return TabItems[SelectedTabIndex];
             else return null;
         }
