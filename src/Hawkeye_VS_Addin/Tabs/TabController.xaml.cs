@@ -117,7 +117,6 @@ namespace Microsoft.Hawkeye_VS_Addin.Tabs
 
             searchTriggered = new DispatcherTimer();
 
-            searchTriggered.Interval = TimeSpan.FromMilliseconds(180);
             searchTriggered.Tick += search_triggered_Tick;
             NewTabCommand = new ActionCommand(p => NewTab(""));
 
@@ -322,6 +321,7 @@ namespace Microsoft.Hawkeye_VS_Addin.Tabs
                 TabItems[SelectedTabIndex].QueryBox = textBox;
 
             searchTriggered.Stop();
+            searchTriggered.Interval = TimeSpan.FromMilliseconds(General.Instance.OptionTriggerDuration);
             searchTriggered.Start();
         }
 

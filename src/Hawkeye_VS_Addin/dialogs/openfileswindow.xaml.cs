@@ -67,7 +67,7 @@ namespace Microsoft.Hawkeye_VS_Addin.Dialogs
             filterData = new FileFilterData(this);
 
             fileWindowSearchTriggered = new System.Windows.Threading.DispatcherTimer();
-            fileWindowSearchTriggered.Interval = TimeSpan.FromMilliseconds(180);
+            fileWindowSearchTriggered.Interval = TimeSpan.FromMilliseconds(General.Instance.OptionTriggerDuration);
             fileWindowSearchTriggered.Tick += new EventHandler(this.filewindow_search_Tick);
             this.StatusText = filterData.StatusText;
 
