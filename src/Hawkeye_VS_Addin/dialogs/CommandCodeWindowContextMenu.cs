@@ -73,26 +73,25 @@ namespace CommandCodeWindowContextMenu
         {
             ThreadHelper.ThrowIfNotOnUIThread();
             var window = (Hawkeye_Search_Window)m_package.FindToolWindow(typeof(Hawkeye_Search_Window), 0, true);
-            switch ((shortcutsType)((MenuCommand)sender).CommandID.ID)
+            var type = (shortcutsType)((MenuCommand)sender).CommandID.ID;
+            if (type == shortcutsType.TYPE_FOCUSONHAWKEYE)
             {
-                case shortcutsType.TYPE_FINDTEXTTAB:
-                    window.ExecuteCommand(ExecuteToolCommand.COMMAND_FIND_IN_CURRENT_TAB, IDEHelp.GetSelection(m_package).Text);
-                    break;
-                case shortcutsType.TYPE_FINDTEXTNEWTAB:
-                    window.ExecuteCommand(ExecuteToolCommand.COMMAND_FIND_IN_NEW_TAB, IDEHelp.GetSelection(m_package).Text);
-                    break;
-                case shortcutsType.TYPE_FOCUSONHAWKEYE:
-                    window.SetFocusOnApplication();
-                    break;
-                case shortcutsType.TYPE_SEARCHFORFILES:
-                    window.ExecuteCommand(ExecuteToolCommand.COMMAND_FIND_FILES, IDEHelp.GetSelection(m_package).Text);
-                    break;
-                case shortcutsType.TYPE_FINDLINKEDFILE:
-                    window.ExecuteCommand(ExecuteToolCommand.COMMAND_FIND_LINKED_FILE, GetLinkedFile(IDEHelp.GetActiveFilePath(m_package)));
-                    break;
-                case shortcutsType.TYPE_FINDINEXTERNAL:
-                    window.ExecuteCommand(ExecuteToolCommand.COMMAND_FIND_IN_HAWKEYE_EXTERNAL, IDEHelp.GetSelection(m_package).Text);
-                    break;
+                window.SetFocusOnApplication();
+            }
+            else if (type == shortcutsType.TYPE_FINDLINKEDFILE)
+            {
+                window.ExecuteCommand(ExecuteToolCommand.COMMAND_FIND_LINKED_FILE, GetLinkedFile(IDEHelp.GetActiveFilePath(m_package)));
+            }
+            else
+            {
+                ExecuteToolCommand toolCommand = type switch
+                {
+                    shortcutsType.TYPE_FINDTEXTTAB => ExecuteToolCommand.COMMAND_FIND_IN_CURRENT_TAB,
+                    shortcutsType.TYPE_FINDTEXTNEWTAB => ExecuteToolCommand.COMMAND_FIND_IN_NEW_TAB,
+                    shortcutsType.TYPE_SEARCHFORFILES => ExecuteToolCommand.COMMAND_FIND_FILES,
+                    _ => ExecuteToolCommand.COMMAND_FIND_IN_HAWKEYE_EXTERNAL,
+                };
+                window.ExecuteCommand(toolCommand, IDEHelp.GetSelection(m_package).Text);
             }
         }
 
