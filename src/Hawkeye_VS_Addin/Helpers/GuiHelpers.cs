@@ -8,10 +8,10 @@ namespace Microsoft.Hawkeye_VS_Addin
 	public static class GuiHelpers
 	{
 		/// <summary>
-		/// Text and background of the highlighted parts of a result, taken from the IDE's theme.
+		/// Text and background of the highlighted parts of a result, which Hawkeye_Viewer takes from the IDE's theme.
 		/// </summary>
-		public static SolidColorBrush HighlightTextColor { get; set; } = Brushes.Black;
-		public static SolidColorBrush HighlightColor { get; set; } = Brushes.Yellow;
+		public static SolidColorBrush HighlightTextColor { get; set; }
+		public static SolidColorBrush HighlightColor { get; set; }
 
 		/// <summary>
 		/// The size of the text when it is drawn in the font of the given box.
