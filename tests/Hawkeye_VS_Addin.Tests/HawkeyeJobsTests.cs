@@ -49,7 +49,7 @@ namespace Hawkeye_VS_Addin.Tests
             };
         }
 
-        // As ProjectSelectionWindow.btn_generate_Click sends the projects.
+        // As ProjectSelectionWindow.btn_generate_Click sends the projects and waits for them to be stored.
         private void GenerateGroups(params ProjNodeJson[] projects)
         {
             string data = JsonConvert.SerializeObject(projects.ToList());
@@ -58,6 +58,7 @@ namespace Hawkeye_VS_Addin.Tests
             string arguments = string.Format("--setupgroups {0}", joData.ToString(Formatting.None));
             using (Process process = ProcessHelper.StartProcessWithParameters(m_hawkeye, arguments, true))
             {
+                process.StandardOutput.Close();
                 process.WaitForExit();
             }
         }

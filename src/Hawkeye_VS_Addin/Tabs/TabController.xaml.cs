@@ -552,7 +552,7 @@ namespace Microsoft.Hawkeye_VS_Addin.Tabs
             var hitsbutton = sender as Button;
             TabItems[SelectedTabIndex].MoreHitsButton = hitsbutton;
             TabItems[SelectedTabIndex].NumResultsLimit = Main_Properties.Instance.InitialResultCount;
-            MainInstance.Search(TabItems[SelectedTabIndex].NumResultsLimit);
+            MainInstance.Search(1000);
             hitsbutton.Visibility = Visibility.Collapsed;
         }
 

@@ -222,6 +222,7 @@ namespace Microsoft.Hawkeye_VS_Addin
             string arguments = string.Format("--setupgroups {0}", jsonData);
             System.Diagnostics.Process setupGroupsFromDialog = ProcessHelper.StartProcessWithParameters(m_pathToProgram, arguments, true);
             setupGroupsFromDialog.StandardOutput.Close();
+            setupGroupsFromDialog.WaitForExit();
   
             DialogResult = true;
             base.Close();
