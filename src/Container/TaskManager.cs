@@ -346,7 +346,7 @@ namespace Microsoft.Hawkeye_VS_Addin
                     // It makes no sense to highlight short strings.It can even lag the gui because we add unnecessary chars
                     
                     int start_new_split = 0;
-                    while (start_new_split < query_length)
+                    while (split_fixed.Length > 0 && start_new_split < query_length)
                     {
                         int current_index = result.IndexOf(split_fixed, start_new_split, StringComparison.CurrentCultureIgnoreCase);
                         if (current_index == -1)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -28,7 +29,10 @@ namespace Hawkeye_VS_Addin.Tests
 
         public void Dispose()
         {
-            Directory.Delete(m_root, true);
+            if (Directory.Exists(m_root))
+            {
+                Directory.Delete(m_root, true);
+            }
         }
 
         private string WriteFile(string relativePath, string text)
@@ -98,6 +102,17 @@ namespace Hawkeye_VS_Addin.Tests
             Assert.Equal(3, hit.Line);
             Assert.Equal("void Start() { Needle(); }", hit.Result);
             Assert.Equal(1, result.Files);
+        }
+
+        // As StartSearch marks the query's words in a hit; a word that its quotes and parentheses leave empty marks nothing.
+        [Fact]
+        public void HighlightMarksTheQueryWordsInAHit()
+        {
+            MethodInfo highlight = typeof(TaskManager).GetMethod("highlight", BindingFlags.NonPublic | BindingFlags.Instance);
+            Task<object> run = Task.Run(() => highlight.Invoke(new TaskManager(), new object[] { "3: Needle(hay)", new[] { "needle", "(\"\")" } }));
+
+            Assert.True(run.Wait(TimeSpan.FromSeconds(5)));
+            Assert.Equal("3: |~S~|Needle|~E~|(hay)", run.Result);
         }
 
         [Fact]

@@ -311,7 +311,7 @@ namespace Microsoft.Hawkeye_VS_Addin.Dialogs
                     // search and there are more than search limit, load more results.
                     if (filterData.QueryBox.IsFocused)
                     {
-                        if (this.filterData.NumResultsLimit != (int)Main_Properties.Instance.InitialResultCount && 
+                        if (this.filterData.NumResultsLimit == (int)Main_Properties.Instance.InitialResultCount && 
                             this.filterData.SearchItems.Count >= (int)Main_Properties.Instance.InitialResultCount)
                         {
                             this.filterData.MoreHitsButton.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent));
