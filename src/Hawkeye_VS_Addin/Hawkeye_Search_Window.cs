@@ -17,7 +17,7 @@ using System.Diagnostics.CodeAnalysis;
 
 namespace Microsoft.Hawkeye_VS_Addin
 {
-    [Guid("53e49da1-b00c-4989-89f7-970e54d34374")]
+    [Guid(GuidList.guidToolWindowPersistanceString)]
     public class Hawkeye_Search_Window : ToolWindowPane
     {
         public Hawkeye_Viewer m_control;
@@ -29,7 +29,7 @@ namespace Microsoft.Hawkeye_VS_Addin
         {
             this.BitmapResourceID = 301;
             this.BitmapIndex = 1;
-            this.ToolBar = new CommandID(GuidList.guidHawkeye_VS_AddinCmdSet, 4096);
+            this.ToolBar = new CommandID(GuidList.guidHawkeye_VS_AddinCmdSet, PkgCmdIDList.ToolbarID);
             this.ToolBarLocation = (int)VSTWT_LOCATION.VSTWT_TOP;
             this.Caption = Resources.ToolWindowTitle;
 
@@ -49,22 +49,22 @@ namespace Microsoft.Hawkeye_VS_Addin
             await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
             if (this.GetService(typeof(IMenuCommandService)) is OleMenuCommandService mcs)
             {
-                AddToolbarButton(mcs, m_control.options_click, new CommandID(GuidList.guidHawkeye_VS_AddinCmdSet, 310), BeforeQueryStatusCallback, true);
-                AddToolbarButton(mcs, m_control.Reload_click, new CommandID(GuidList.guidHawkeye_VS_AddinCmdSet, 309), BeforeQueryStatusCallback, true);
-                AddToolbarButton(mcs, m_control.gengroups_click, new CommandID(GuidList.guidHawkeye_VS_AddinCmdSet, 307), BeforeQueryStatusCallback, true);
-                AddToolbarButton(mcs, m_control.genfromsolution_click, new CommandID(GuidList.guidHawkeye_VS_AddinCmdSet, 308), BeforeQueryStatusCallback, true);
-                AddToolbarButton(mcs, m_control.newtab_click, new CommandID(GuidList.guidHawkeye_VS_AddinCmdSet, 311), null, false);
-                AddToolbarButton(mcs, connectToHawkeye_click, new CommandID(GuidList.guidHawkeye_VS_AddinCmdSet, 312), BeforeQueryStatusCallback, true);
-                for (int i = 321; i <= 323; ++i)
+                AddToolbarButton(mcs, m_control.options_click, new CommandID(GuidList.guidHawkeye_VS_AddinCmdSet, PkgCmdIDList.cmdidOptionsAddin), BeforeQueryStatusCallback, true);
+                AddToolbarButton(mcs, m_control.Reload_click, new CommandID(GuidList.guidHawkeye_VS_AddinCmdSet, PkgCmdIDList.cmdidReload), BeforeQueryStatusCallback, true);
+                AddToolbarButton(mcs, m_control.gengroups_click, new CommandID(GuidList.guidHawkeye_VS_AddinCmdSet, PkgCmdIDList.cmdidLoadGroups), BeforeQueryStatusCallback, true);
+                AddToolbarButton(mcs, m_control.genfromsolution_click, new CommandID(GuidList.guidHawkeye_VS_AddinCmdSet, PkgCmdIDList.cmdidGenerate), BeforeQueryStatusCallback, true);
+                AddToolbarButton(mcs, m_control.newtab_click, new CommandID(GuidList.guidHawkeye_VS_AddinCmdSet, PkgCmdIDList.cmdidNewTab), null, false);
+                AddToolbarButton(mcs, connectToHawkeye_click, new CommandID(GuidList.guidHawkeye_VS_AddinCmdSet, PkgCmdIDList.cmdidConnectToHawkeye), BeforeQueryStatusCallback, true);
+                for (int i = PkgCmdIDList.cmdidSens_Auto; i <= PkgCmdIDList.cmdidSens_Off; ++i)
                 {
                     var item = AddToolbarButton(mcs, OnMCSensClicked, new CommandID(GuidList.guidHawkeye_VS_AddinCmdSet, i), OnBeforeQueryStatusSens, true);
-                    if (323 == i)
+                    if (PkgCmdIDList.cmdidSens_Off == i)
                     {
                         item.Checked = true;
-                        m_control.CaseSensitivityIndex = (i - 321);
+                        m_control.CaseSensitivityIndex = (i - PkgCmdIDList.cmdidSens_Auto);
                     }
                 }
-                AddToolbarButton(mcs, m_control.filesonly_click, new CommandID(GuidList.guidHawkeye_VS_AddinCmdSet, 336), BeforeQueryStatusCallback, false);
+                AddToolbarButton(mcs, m_control.filesonly_click, new CommandID(GuidList.guidHawkeye_VS_AddinCmdSet, PkgCmdIDList.cmdidFilesOnly), BeforeQueryStatusCallback, false);
             }
         }
 
@@ -112,7 +112,7 @@ namespace Microsoft.Hawkeye_VS_Addin
                 var useable = m_control.HawkeyeIsUsable();
                 foreach (var item in m_addedCommands)
                 {
-                    if (312 != item.CommandID.ID)
+                    if (PkgCmdIDList.cmdidConnectToHawkeye != item.CommandID.ID)
                     {
                         item.Enabled = useable;
                     }
@@ -129,7 +129,7 @@ namespace Microsoft.Hawkeye_VS_Addin
         {
             OleMenuCommand command = (OleMenuCommand)sender;
             var usable = m_control.HawkeyeIsUsable();
-            if (312 == command.CommandID.ID)
+            if (PkgCmdIDList.cmdidConnectToHawkeye == command.CommandID.ID)
             {
                 command.Visible = !usable;
             }
@@ -167,7 +167,7 @@ namespace Microsoft.Hawkeye_VS_Addin
         {
             if (sender is OleMenuCommand command)
             {
-                command.Checked = command.CommandID.ID == (m_control.CaseSensitivityIndex + 321);
+                command.Checked = command.CommandID.ID == (m_control.CaseSensitivityIndex + PkgCmdIDList.cmdidSens_Auto);
             }
         }
 
@@ -175,7 +175,7 @@ namespace Microsoft.Hawkeye_VS_Addin
         {
             if (sender is OleMenuCommand command)
             {
-                m_control.CaseSensitivityIndex = command.CommandID.ID - 321;
+                m_control.CaseSensitivityIndex = command.CommandID.ID - PkgCmdIDList.cmdidSens_Auto;
                 m_control.sensitivity_click(sender, e);
             }
         }
