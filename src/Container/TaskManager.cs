@@ -41,13 +41,11 @@ namespace Microsoft.Hawkeye_VS_Addin
             {
                 Process p = ProcessHelper.StartProcessWithParameters(hawkeyePath, arguments, true);
                 string full = string.Empty;
-                int lines = 0;
                 try
                 {
                     while (!p.StandardOutput.EndOfStream)
                     {
                         full += p.StandardOutput.ReadLine();
-                        lines++;
                     }
                 }
                 catch (Exception ex)
@@ -106,7 +104,7 @@ namespace Microsoft.Hawkeye_VS_Addin
                 if (fallback && searchResult.FoundHits.Count > 0)
                 {
                     
-                    results.Add(new FileInfo_Json() { Line = searchResult.FoundHits[0].Line, File = searchResult.FoundHits[0].File, Result = searchResult.FoundHits[0].Result}); ;
+                    results.Add(new FileInfo_Json() { Line = searchResult.FoundHits[0].Line, File = searchResult.FoundHits[0].File, Result = searchResult.FoundHits[0].Result});
                     dataViewInterface.UpdateHeader();
                 }
                 
@@ -124,7 +122,7 @@ namespace Microsoft.Hawkeye_VS_Addin
                         {
                             info.Result = info.File;
                             string file = Path.GetFileName(info.File);
-                            results.Add(new FileInfo_Json() { Line = 1, File = file, Result = info.Result}); ;
+                            results.Add(new FileInfo_Json() { Line = 1, File = file, Result = info.Result});
                             if (longestStringGlobal_file < file.Length)
                             {
                                 longestLength_file = file;
@@ -150,7 +148,7 @@ namespace Microsoft.Hawkeye_VS_Addin
                                 if (canAddEmpty)
                                 {
                                     canAddEmpty = false;
-                                    results.Add(new FileInfo_Json() { Line = -1, File = string.Empty, Result = string.Empty }); ;
+                                    results.Add(new FileInfo_Json() { Line = -1, File = string.Empty, Result = string.Empty });
                                 }
 
                                 if (longestStringGlobal_result < info.File.Length)
@@ -161,7 +159,7 @@ namespace Microsoft.Hawkeye_VS_Addin
                                 usedLinesPerFile = new List<string>();
                                 resultsPerFile.Add(info.File, usedLinesPerFile);
 
-                                results.Add(new FileInfo_Json() { Line = 1, File = info.File, Result = highlight(info.File, splits) }); ;
+                                results.Add(new FileInfo_Json() { Line = 1, File = info.File, Result = highlight(info.File, splits) });
                             }
 
                             if (info.Result == null)
@@ -178,7 +176,7 @@ namespace Microsoft.Hawkeye_VS_Addin
                                     longestStringGlobal_result = info.Result.Length;
                                 }
                                 info.Result = highlight(info.Result, splits);
-                                results.Add(info); ;
+                                results.Add(info);
                                 canAddEmpty = true;
                             }
 
@@ -268,7 +266,6 @@ namespace Microsoft.Hawkeye_VS_Addin
             ClearCancellationTokenList(ctsGroup);
             CancellationTokenSource latest = new CancellationTokenSource();
             ctsGroup.Add(latest);
-            obj = new HawkeyeMessage_Group();
             obj = await GetGroupsAsync(latest.Token, hawkeyePath, arguments);
 
             if (obj == null)
@@ -289,8 +286,7 @@ namespace Microsoft.Hawkeye_VS_Addin
                     b.Checked += viewer.Groups_Checked;
                     b.Unchecked += viewer.Groups_Unchecked;
                     b.UpdateLayout();
-                    int tagValue = info.Mask;
-                    b.Tag = tagValue;
+                    b.Tag = info.Mask;
                 }
                 toolbar.UpdateLayout();
             }
@@ -356,9 +352,9 @@ namespace Microsoft.Hawkeye_VS_Addin
                         else
                         {
                             bool allow_highlight = true;
-                            foreach (highlightPart_t hex in highlights)
+                            foreach (highlightPart_t part in highlights)
                             {
-                                if (current_index > hex.IndexStart && current_index + split_fixed.Length < hex.IndexEnd)
+                                if (current_index > part.IndexStart && current_index + split_fixed.Length < part.IndexEnd)
                                 {
                                     allow_highlight = false;
                                     break;

@@ -85,10 +85,10 @@ namespace Microsoft.Hawkeye_VS_Addin
         {
             for (int j = 0; j < locInfo.m_extensions.Count; j++)
             {
-                ProjNode siteNode = new ProjNode(true, locInfo.m_extensions[j], NodeType_t.NODETYPE_FILTER_INCLUDE);
-                siteNode.IncParent = includeNode;
-                siteNode.ExlParent = excludeNode;
-                includeNode.Children.Add(siteNode);
+                ProjNode extensionNode = new ProjNode(true, locInfo.m_extensions[j], NodeType_t.NODETYPE_FILTER_INCLUDE);
+                extensionNode.IncParent = includeNode;
+                extensionNode.ExlParent = excludeNode;
+                includeNode.Children.Add(extensionNode);
             }
 
             ProjNode allNode = new ProjNode(false, "All", NodeType_t.NODETYPE_FILTER_INCLUDE);

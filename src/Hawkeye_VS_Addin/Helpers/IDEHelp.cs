@@ -88,7 +88,7 @@ namespace Microsoft.Hawkeye_VS_Addin
 		{
 			Microsoft.Win32.RegistryView registryView = Microsoft.Win32.RegistryView.Registry64;
 			using (Microsoft.Win32.RegistryKey? hklm = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, registryView))
-			using (Microsoft.Win32.RegistryKey? subkey = hklm.OpenSubKey("SOFTWARE\\\\Wow6432Node\\\\" + productName))
+			using (Microsoft.Win32.RegistryKey? subkey = hklm.OpenSubKey("SOFTWARE\\Wow6432Node\\" + productName))
 			{
 				if (subkey == null)
 				{

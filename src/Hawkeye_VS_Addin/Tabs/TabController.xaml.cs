@@ -539,7 +539,7 @@ namespace Microsoft.Hawkeye_VS_Addin.Tabs
             var tabListView = sender as ListView;
             if (tabListView != null)
             {
-                TabItems[SelectedTabIndex].TabListView = tabListView as ListView;
+                TabItems[SelectedTabIndex].TabListView = tabListView;
             }
         }
 

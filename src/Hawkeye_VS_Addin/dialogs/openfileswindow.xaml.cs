@@ -76,23 +76,23 @@ namespace Microsoft.Hawkeye_VS_Addin.Dialogs
 
             for (int i=0;i<_viewer.toolbarSearch.Items.Count;i++)
             {
-                var _el = (System.Windows.Controls.Primitives.ToggleButton)_viewer.toolbarSearch.Items.GetItemAt(i);
+                var viewerButton = (System.Windows.Controls.Primitives.ToggleButton)_viewer.toolbarSearch.Items.GetItemAt(i);
 
                 // make a new button and copy the properties across that we use.
-                var EL = new System.Windows.Controls.Primitives.ToggleButton();
-                toolbarGroups.Items.Add(EL);
-                EL.IsChecked = _el.IsChecked;
-                EL.Content = _el.Content;
-                EL.Tag = _el.Tag;
-                EL.Margin = new Thickness(0);
-                EL.Checked += this.Groups_Checked;
-                EL.Unchecked += this.Groups_Unchecked;
+                var groupButton = new System.Windows.Controls.Primitives.ToggleButton();
+                toolbarGroups.Items.Add(groupButton);
+                groupButton.IsChecked = viewerButton.IsChecked;
+                groupButton.Content = viewerButton.Content;
+                groupButton.Tag = viewerButton.Tag;
+                groupButton.Margin = new Thickness(0);
+                groupButton.Checked += this.Groups_Checked;
+                groupButton.Unchecked += this.Groups_Unchecked;
 
                 // but we create our own mouse events so we have stand alone behavior here.
-                EL.PreviewMouseLeftButtonDown += this.Groups_MouseLeftClicked;
-                EL.MouseRightButtonUp += this.Groups_MouseRightClicked;
-                EL.ContextMenu = FindResource("GroupButtonContextMenu") as System.Windows.Controls.ContextMenu;
-                EL.UpdateLayout();
+                groupButton.PreviewMouseLeftButtonDown += this.Groups_MouseLeftClicked;
+                groupButton.MouseRightButtonUp += this.Groups_MouseRightClicked;
+                groupButton.ContextMenu = FindResource("GroupButtonContextMenu") as System.Windows.Controls.ContextMenu;
+                groupButton.UpdateLayout();
             }
             toolbarGroups.UpdateLayout();
         }
@@ -137,7 +137,7 @@ namespace Microsoft.Hawkeye_VS_Addin.Dialogs
         /// </summary>
         public void filewindow_search_Tick(object sender, EventArgs e)
         {
-            this.filterData.NumResultsLimit = (int)Main_Properties.Instance.InitialResultCount;
+            this.filterData.NumResultsLimit = Main_Properties.Instance.InitialResultCount;
             Search(filterData.QueryBox.Text);
             fileWindowSearchTriggered.Stop();
         }
@@ -179,7 +179,7 @@ namespace Microsoft.Hawkeye_VS_Addin.Dialogs
         /// </summary>
         public void Groups_Unchecked(object sender, RoutedEventArgs e)
         {
-            this.filterData.NumResultsLimit = (int)Main_Properties.Instance.InitialResultCount;
+            this.filterData.NumResultsLimit = Main_Properties.Instance.InitialResultCount;
             Search(this.filterData.QueryBox.Text);
         }
 
@@ -189,7 +189,7 @@ namespace Microsoft.Hawkeye_VS_Addin.Dialogs
         /// </summary>
         public void Groups_Checked(object sender, RoutedEventArgs e)
         {
-            this.filterData.NumResultsLimit = (int)Main_Properties.Instance.InitialResultCount;
+            this.filterData.NumResultsLimit = Main_Properties.Instance.InitialResultCount;
             Search(this.filterData.QueryBox.Text);
         }
 
@@ -248,11 +248,11 @@ namespace Microsoft.Hawkeye_VS_Addin.Dialogs
             if (groups.Count == 0)
                 return;
 
-            var arg2 = $"--search \"{Hawkeye_Viewer.Base64Encode(text)}\" --limit {filterData.NumResultsLimit} --casesens {viewer.CaseSensitivityIndex} " +
+            var searchArguments = $"--search \"{Hawkeye_Viewer.Base64Encode(text)}\" --limit {filterData.NumResultsLimit} --casesens {viewer.CaseSensitivityIndex} " +
                 $"--files 1 " +
                 $"--groups {groups.ToString(Formatting.None)}";
 
-            taskManager.StartSearch(text, viewer.PathToHawkeyeExe, arg2, filterData, true);
+            taskManager.StartSearch(text, viewer.PathToHawkeyeExe, searchArguments, filterData, true);
         }
 
         /// <summary>
@@ -311,13 +311,13 @@ namespace Microsoft.Hawkeye_VS_Addin.Dialogs
                     // search and there are more than search limit, load more results.
                     if (filterData.QueryBox.IsFocused)
                     {
-                        if (this.filterData.NumResultsLimit == (int)Main_Properties.Instance.InitialResultCount && 
-                            this.filterData.SearchItems.Count >= (int)Main_Properties.Instance.InitialResultCount)
+                        if (this.filterData.NumResultsLimit == Main_Properties.Instance.InitialResultCount && 
+                            this.filterData.SearchItems.Count >= Main_Properties.Instance.InitialResultCount)
                         {
                             this.filterData.MoreHitsButton.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent));
                         }
                         // otherwise see if we have enough results to select the file and close window
-                        else if (this.filterData.SearchItems.Count < (int)Main_Properties.Instance.InitialResultCount)
+                        else if (this.filterData.SearchItems.Count < Main_Properties.Instance.InitialResultCount)
                         {
                             TrySelectClose();
                         }
